@@ -134,7 +134,14 @@ public class NPCDragger : MonoBehaviour
 
     void Update()
     {
-        // Only touch input is read here; the mouse path is not called.
-        Update_Mobile();
+        // Touch input is read on a touch screen, the mouse elsewhere.
+        if (Input.touchSupported)
+        {
+            Update_Mobile();
+        }
+        else
+        {
+            Update_PC();
+        }
     }
 }

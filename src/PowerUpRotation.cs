@@ -10,7 +10,7 @@ public class PowerUpRotation : MonoBehaviour {
 
     void Update() {
         if(reverse) {
-            this.transform.Rotate(new Vector3(0f, 0f, 1f) * Time.deltaTime * rotationSpeed);
+            this.transform.Rotate(new Vector3(0f, 0f, -1f) * Time.deltaTime * rotationSpeed);
         }
         else {
             this.transform.Rotate(new Vector3(0f, 0f, 1f) * Time.deltaTime * rotationSpeed);

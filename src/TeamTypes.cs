@@ -1,0 +1,8 @@
+/// <summary>
+/// Units of different teams are enemies: the town's workers fight the bears.
+/// </summary>
+public enum TeamTypes
+{
+    Player,
+    Enemy,
+}
