@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -40,6 +41,8 @@ public static class Play
     public static void Tap(Vector3 world) => Program.Drag(OnScreen(world), OnScreen(world), 0);
 
     public static int Logged(string line) => Debug.Lines.Count(l => l == line);
+
+    public static IEnumerable<Transform> Children(this Transform t) => Enumerable.Range(0, t.childCount).Select(t.GetChild);
 
     public static T Get<T>(object target, string field) => (T)StandIn.Get(target, field);
 }
