@@ -139,8 +139,6 @@ namespace UnityEngine
             if (value) StandIn.WakeTree(this);
         }
 
-        public bool CompareTag(string t) => tag == t;
-
         internal void SetActiveQuiet(bool value) => m_active = value;
     }
 

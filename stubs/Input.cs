@@ -1,6 +1,5 @@
 // Stand-in for Unity's Camera (orthographic only), Screen and Input (touches, mouse and axes), fed
 // each frame by the host instead of a device.
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -62,7 +61,6 @@ namespace UnityEngine
         private static Touch[] s_touches = new Touch[0];
         private static bool s_held;
         private static bool s_wasHeld;
-        private static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
 
         /// <summary>Host: whether the device has a touch screen.</summary>
         public static bool touchSupported = true;
@@ -76,7 +74,8 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => button == 0 && !s_held && s_wasHeld;
         public static bool GetMouseButton(int button) => button == 0 && s_held;
 
-        public static float GetAxis(string axisName) => s_axes.TryGetValue(axisName, out var v) ? v : 0f;
+        /// <summary>There is no keyboard or joystick, so every axis rests at zero.</summary>
+        public static float GetAxis(string axisName) => 0f;
 
         /// <summary>Host: the touches of the next frame; they last that one frame.</summary>
         public static void SetTouches(params Touch[] touches) => s_touches = touches;
@@ -88,9 +87,6 @@ namespace UnityEngine
             s_held = held;
         }
 
-        /// <summary>Host: a virtual axis's value, such as "Horizontal".</summary>
-        public static void SetAxis(string axisName, float value) => s_axes[axisName] = value;
-
         internal static void EndFrame()
         {
             s_touches = new Touch[0];
@@ -101,7 +97,6 @@ namespace UnityEngine
         {
             EndFrame();
             s_held = s_wasHeld = false;
-            s_axes.Clear();
             touchSupported = true;
             mousePosition = Vector3.zero;
             Screen.width = 1280;

@@ -324,7 +324,7 @@ namespace UnityEngine
             for (var t = type; t != null && t != typeof(object); t = t.BaseType)
             {
                 list.InsertRange(0, t.GetFields(AllInstance).Where(f =>
-                    !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)))
+                    !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField)))
                     && IsSerializable(f.FieldType)));
             }
             return s_fields[type] = list.ToArray();
