@@ -6,8 +6,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsInactive { Include }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -32,12 +32,6 @@ namespace UnityEngine
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
 
         public override string ToString() => $"{name} ({GetType().FullName})";
-
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            var go = (GameObject)(Object)original;
-            return (T)(Object)StandIn.Clone(go, null, go.transform.localPosition, go.transform.localRotation);
-        }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
@@ -148,8 +142,8 @@ namespace UnityEngine
 
         public GameObject gameObject => m_gameObject;
         public Transform transform => m_gameObject.transform;
-        public override string name { get => m_gameObject.name; set => m_gameObject.name = value; }
-        public string tag { get => m_gameObject.tag; set => m_gameObject.tag = value; }
+        public override string name => m_gameObject.name;
+        public string tag => m_gameObject.tag;
 
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
         public bool CompareTag(string t) => m_gameObject.tag == t;
@@ -159,7 +153,7 @@ namespace UnityEngine
     {
         [SerializeField] private bool m_Enabled = true;
 
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
+        public bool enabled => m_Enabled;
         public bool isActiveAndEnabled => m_Enabled && !m_destroyed && gameObject.activeInHierarchy;
     }
 

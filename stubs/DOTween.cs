@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public enum Ease { Unset, Linear, OutBack, OutElastic }
+    public enum Ease { Linear, OutBack, OutElastic }
 
     public class Tween
     {

@@ -82,8 +82,5 @@ namespace UnityEditor.Events
     {
         public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) =>
             unityEvent.AddPersistent((UnityEngine.Object)call.Target, call.Method.Name);
-
-        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) =>
-            unityEvent.AddPersistent((UnityEngine.Object)call.Target, call.Method.Name);
     }
 }

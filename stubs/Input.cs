@@ -8,7 +8,7 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
+        public int fingerId { set { } }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
@@ -72,7 +72,6 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button) => button == 0 && s_held && !s_wasHeld;
         public static bool GetMouseButtonUp(int button) => button == 0 && !s_held && s_wasHeld;
-        public static bool GetMouseButton(int button) => button == 0 && s_held;
 
         /// <summary>There is no keyboard or joystick, so every axis rests at zero.</summary>
         public static float GetAxis(string axisName) => 0f;

@@ -7,14 +7,13 @@ namespace UnityEngine
 {
     public class Animator : Behaviour
     {
-        private readonly Dictionary<string, bool> m_bools = new Dictionary<string, bool>();
+        public void SetBool(string name, bool value)
+        {
+        }
 
-        /// <summary>Host: the triggers set so far, in order.</summary>
-        public readonly List<string> Triggers = new List<string>();
-
-        public void SetBool(string name, bool value) => m_bools[name] = value;
-        public bool GetBool(string name) => m_bools.TryGetValue(name, out var v) && v;
-        public void SetTrigger(string name) => Triggers.Add(name);
+        public void SetTrigger(string name)
+        {
+        }
     }
 
     public class AudioClip : Object
@@ -69,7 +68,7 @@ namespace UnityEngine
         /// <summary>Host: the lines drawn, each from and to.</summary>
         public static readonly List<(Vector3 from, Vector3 to)> Lines = new List<(Vector3, Vector3)>();
 
-        public static Color color { get; set; } = Color.white;
+        public static Color color { set { } }
 
         public static void DrawLine(Vector3 from, Vector3 to) => Lines.Add((from, to));
 

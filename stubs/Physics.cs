@@ -222,7 +222,7 @@ namespace UnityEngine
 
 namespace UnityEngine.AI
 {
-    public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
+    public enum NavMeshPathStatus { PathComplete, PathInvalid }
 
     public sealed class NavMeshPath
     {
@@ -259,7 +259,6 @@ namespace UnityEngine.AI
 
         public Vector3 destination
         {
-            get => m_hasDestination ? m_destination : transform.position;
             set
             {
                 m_destination = value;
