@@ -128,6 +128,7 @@ public class BackGroundRollerWithMemory : MonoBehaviour
     {
         int answer = 0;
         int moveDelta; 
+        this.GenerateEnoughIDs(x);
         // moveDelta is 1 while the candidate ends before x, -1 when the previous piece already
         // reaches x, and 0 on the piece containing x.
         this.IsCorrectLastEnding(x, answer, out moveDelta);

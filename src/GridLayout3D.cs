@@ -164,8 +164,8 @@ public class GridLayout3D : MonoBehaviour
         {
             for (int row = 0; row < rowCount; row++)
             {
-                // A null slot marks the end of the children cached this pass.
-                if (m_childTransformCache[childIndex] == null)
+                // The children cached this pass end at totalChildren or at a null slot.
+                if (childIndex >= totalChildren || m_childTransformCache[childIndex] == null)
                 {
                     shouldBreak = true;
                     break;

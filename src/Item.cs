@@ -49,7 +49,7 @@ public class Item : MonoBehaviour
         {
             // SmoothDamp keeps its velocity in m_refVelocity between frames, so that field must
             // persist.
-            transform.position = Vector3.SmoothDamp(transform.position, m_collectUnit.transform.position, ref m_refVelocity, m_flySmoothTime);
+            transform.position = Vector3.SmoothDamp(transform.position, m_collectUnit.transform.position, ref m_refVelocity, m_flySmoothTime, m_flySpeed);
         }
     }
 

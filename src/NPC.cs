@@ -85,7 +85,7 @@ public class NPC : PlayerMovement
             var unit = go.GetComponent<PlayerMovement>();
             var tree = go.GetComponent<Tree>();
 
-            if (unit != null && IsEnemy(unit))
+            if (unit != null && IsEnemy(unit) && !unit.IsDead)
             {
                 yield return unit;
             }

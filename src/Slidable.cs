@@ -31,6 +31,7 @@ public class Slidable : Interactable
     public override void OnStartInteract(Touch touch)
     {
         base.OnStartInteract(touch);
+        m_startSlideThreshold = 0;
         OnPrematureStart();
         m_onPrematureStart.Invoke();
     }
@@ -57,16 +58,13 @@ public class Slidable : Interactable
     {
         base.OnInteract(touch);
 
-        m_startSlideThreshold = 0;
         // Only one axis is reported: y when Vertical, otherwise x.
         if (Vertical)
         {
-            m_onSlide.Invoke(touch.deltaPosition.y);
             Slide(touch.deltaPosition.y);
         }
         else
         {
-            m_onSlide.Invoke(touch.deltaPosition.x);
             Slide(touch.deltaPosition.x);
         }
     }

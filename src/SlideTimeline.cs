@@ -45,7 +45,7 @@ public class SlideTimeline : Slidable
     {
         base.Slide(delta);
         float displacePercenet = delta * this.m_slideSpeed;
-        // Without loop the percent is not clamped, so times outside the clip can be set.
+        // Without loop the percent is clamped, so the time stays inside the clip.
         this.m_slidePercent += displacePercenet;
         //check if percent value
         if (m_loop)
@@ -61,6 +61,10 @@ public class SlideTimeline : Slidable
                 m_slidePercent += 1.0f;
             }
         }        
+        else
+        {
+            m_slidePercent = Mathf.Clamp01(m_slidePercent);
+        }
         float newTime = (float)m_animation.duration * m_slidePercent;
         this.m_director.time = newTime;
     }

@@ -20,7 +20,7 @@ public class UpgradableBuilding : MonoBehaviour
     }
 
     public void UpdateBuilding(int destLevel){
-        if(Level!=-1){
+        if(Level!=-1 && BuildingInstance != null){
             if(UseUpDownAnim){
                 BuildingInstance.transform.DOLocalMoveY(UpDownBottom, AnimTime).SetEase(Ease.OutBack);
             }else

@@ -60,6 +60,13 @@ namespace UnityEngine
         }
     }
 
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message)
+        {
+        }
+    }
+
     public sealed class GameObject : Object
     {
         internal readonly List<Component> m_components = new List<Component>();
@@ -87,7 +94,7 @@ namespace UnityEngine
             StandIn.Register(this);
         }
 
-        public Transform transform => m_transform;
+        public Transform transform => m_destroyed ? throw new MissingReferenceException($"{name} has been destroyed") : m_transform;
         public bool activeSelf => m_active;
         public bool activeInHierarchy => m_active && (m_transform.parent == null || m_transform.parent.gameObject.activeInHierarchy);
         internal bool InScene => !m_destroyed && !m_transform.root.gameObject.m_isAsset;

@@ -153,6 +153,14 @@ public class TownTests
         City.LevelUp();
         Assert.Equal(2, City.Level);
         Assert.Equal(100, City.Woods);
+
+        // A level with no house takes the old one down, and a later upgrade still builds.
+        var building = Play.All<UpgradableBuilding>().Single();
+        building.UpdateBuilding(3);
+        Play.Run(1.1f);
+        Assert.Null(Play.Find("House L2(Clone)"));
+        building.UpdateBuilding(1);
+        Assert.NotNull(Play.Find("House L1(Clone)"));
     }
 
     [Fact]
@@ -206,7 +214,11 @@ public class TownTests
         var bear = SpawnBear(new Vector3(9f, 0f, 4.2f));
         Play.Run(0.1f);
         Assert.Equal(4, bear.Health);
-        Play.Run(3f);
+        // The dead bear lingers in range, but it is no longer a target.
+        Play.Run(1f);
+        Assert.True(bear.IsDead);
+        Assert.Null(Play.Get<GameObject>(worker, "m_currentAttackTarget"));
+        Play.Run(2f);
         Assert.True(bear == null);
         Assert.Equal("ClawWeapon", Play.Get<Weapon>(worker, "m_currentWeapon").name);
         Assert.True(Play.Get<Weapon>(worker, "m_startWeapon") == null);

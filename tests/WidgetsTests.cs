@@ -116,6 +116,7 @@ public class WidgetsTests
         Assert.Equal(0, Play.Logged("Rotator: slide start"));
         Slide("Rotator", 20f, 30f);
         Assert.Equal((1, 1), (Play.Logged("Rotator: slide start"), Play.Logged("Rotator: slide stop")));
+        Assert.Equal((0, 1), (Play.Logged("Rotator: slide 20.0"), Play.Logged("Rotator: slide 30.0")));
         Assert.Equal(360f - 50.05f, Play.Find("Rotator").transform.rotation.eulerAngles.y, 2);
 
         var thresh = Get<AccumeThreshSlider>("ThreshSlider");
@@ -185,6 +186,18 @@ public class WidgetsTests
         StandIn.Set(grid, "m_fixedColumnCount", 2);
         StandIn.Step(Program.StepTime);
         Assert.True(new Vector3(6.6f, -1.4f, 0f) == Cell(7));
+
+        // Past 100 children only the first 100 are laid out, even when the fixed counts give more cells.
+        for (int i = 8; i <= 110; i++)
+        {
+            new GameObject($"Cell {i}", grid.transform);
+        }
+        StandIn.Set(grid, "m_fixRowCount", false);
+        StandIn.Set(grid, "m_fixedColumnCount", 7);
+        StandIn.Step(Program.StepTime);
+        Assert.DoesNotContain(Debug.Lines, l => l.StartsWith("Exception"));
+        Assert.True(new Vector3(7.8f, -3.2f, 0f) == Cell(100));
+        Assert.True(new Vector3(6f, -2f, 0f) == Cell(101));
     }
 
     private static (float left, float right)[] Pieces(string roller) => Play.Find(roller).GetComponent<Transform>()
@@ -221,6 +234,8 @@ public class WidgetsTests
 
         var at = roller.GetCountPositionWithRelativeX(8f);
         Assert.Equal(at, roller.GetCountPositionWithTransform(player));
+        // Past the pieces made so far, the search makes more first.
+        Assert.InRange(roller.GetCountPositionWithRelativeX(500f), 166, 249);
         var id = roller.GetObjectIDAtCountPos(at);
         var piece = Play.Find("MemoryRoller").transform.Children().Single(t => t.localPosition.x - t.localScale.x / 2f < 8f && t.localPosition.x + t.localScale.x / 2f >= 8f);
         Assert.Equal(roller.BackGroundPool[id].GameObject.name + "(Clone)", piece.name);
