@@ -145,8 +145,7 @@ public class BackGroundRollerWithMemory : MonoBehaviour
         Vector4 targetPosition = targetTransform.position;
         targetPosition.w = 1.0f;
         Vector4 localPosition4 = this.transform.worldToLocalMatrix * targetPosition;
-        Vector3 localPosition3 = localPosition4;
-        return this.GetCountPositionWithRelativeX(localPosition3.x);
+        return this.GetCountPositionWithRelativeX(localPosition4.x);
     }
 
     // ------------------------------------
@@ -332,7 +331,7 @@ public class BackGroundRollerWithMemory : MonoBehaviour
         int renderLastPosition = this.m_possibleRenderEndingPosition;
         float renderEndOffset = offsetLength + this.m_renderLength * 0.5f;
         {
-            int moveDelta; ;
+            int moveDelta;
             this.IsCorrectLastEnding(renderEndOffset, renderLastPosition, out moveDelta);
             while (moveDelta != 0)
             {

@@ -89,7 +89,7 @@ public class City : MonoBehaviour
     private float HealthRatio
     {
         // Divides by MaxHealth, so a MaxHealth of zero gives infinity or NaN.
-        get => (float)Health / (float)MaxHealth;
+        get => (float)Health / MaxHealth;
         set
         {
             // Rounds up, so a fix never loses a point; e.g. MaxHealth 30 at ratio 0.55 gives 16.5,

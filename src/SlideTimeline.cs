@@ -44,9 +44,8 @@ public class SlideTimeline : Slidable
     public override void Slide(float delta)
     {
         base.Slide(delta);
-        float displacePercenet = delta * this.m_slideSpeed;
         // Without loop the percent is clamped, so the time stays inside the clip.
-        this.m_slidePercent += displacePercenet;
+        this.m_slidePercent += delta * this.m_slideSpeed;
         //check if percent value
         if (m_loop)
         {
@@ -65,7 +64,6 @@ public class SlideTimeline : Slidable
         {
             m_slidePercent = Mathf.Clamp01(m_slidePercent);
         }
-        float newTime = (float)m_animation.duration * m_slidePercent;
-        this.m_director.time = newTime;
+        this.m_director.time = (float)m_animation.duration * m_slidePercent;
     }
 }

@@ -13,7 +13,7 @@ public class Tree : MonoBehaviour
         // Every chop spawns one wood prefab; the tree is removed on the hit that brings health to
         // zero.
         health--;
-        var wood = Instantiate(WoodPrefab, transform.position, Quaternion.identity);
+        Instantiate(WoodPrefab, transform.position, Quaternion.identity);
         if (health <= 0)
         {
             Destroy(gameObject);

@@ -77,8 +77,7 @@ public class UIManager : MonoBehaviour
             m_endPanel.SetActive(City.main.GameFinished);
             // The finish text is refreshed even while the panel is hidden; a live city reads as a
             // win.
-            var txt = City.main.IsDead ? m_lostText : m_winText;
-            m_finishText.text = txt;
+            m_finishText.text = City.main.IsDead ? m_lostText : m_winText;
         }
     }
 
