@@ -131,16 +131,16 @@ public class BackGroundRollerFast : MonoBehaviour
     /// Example: window 10 centred at 0 covers -5..5; a piece at 4 with length 3 gives extent -5..7,
     /// 12 &lt; 13, so it stays; at 6 the extent is 14 and it is freed.
     /// </summary>
-    private bool ShouldActiveObjRender(float renderOffet, ref ActiveBackGround activeObj)
+    private bool ShouldActiveObjRender(float renderOffset, ref ActiveBackGround activeObj)
     {
         float realLength = this.m_backGroundPool[activeObj.ObjectID].Length;
         float unionLength = realLength + this.m_renderLength;
-        float maxOffset = renderOffet + this.m_renderLength * 0.5f;
+        float maxOffset = renderOffset + this.m_renderLength * 0.5f;
         if (activeObj.Offset + realLength > maxOffset)
         {
             maxOffset = activeObj.Offset + realLength;
         }
-        float minOffset = renderOffet - this.m_renderLength * 0.5f;
+        float minOffset = renderOffset - this.m_renderLength * 0.5f;
         if (activeObj.Offset < minOffset)
         {
             minOffset = activeObj.Offset;
@@ -173,10 +173,10 @@ public class BackGroundRollerFast : MonoBehaviour
 
     private void FreeObj(LinkedListNode<ActiveBackGround> nodeToFree)
     {
-        ActiveBackGround objToDestry = nodeToFree.Value;
+        ActiveBackGround objToDestroy = nodeToFree.Value;
         this.m_activeObjects.Remove(nodeToFree);
-        Object.Destroy(objToDestry.GameObject);
-        print(string.Format("Active obj with id:{0} at offset:{1} deleted", objToDestry.ObjectID, objToDestry.Offset));   
+        Object.Destroy(objToDestroy.GameObject);
+        print(string.Format("Active obj with id:{0} at offset:{1} deleted", objToDestroy.ObjectID, objToDestroy.Offset));   
     }
 
     /// <summary>
@@ -275,7 +275,7 @@ public class BackGroundRollerFast : MonoBehaviour
         }
     }
 
-    private void DertermineActiveObjects()
+    private void DetermineActiveObjects()
     {
         // W is set to 1 so the matrix applies translation and the target lands in the roller's
         // local space.
@@ -316,7 +316,7 @@ public class BackGroundRollerFast : MonoBehaviour
 
     private void Update()
     { 
-        this.DertermineActiveObjects();       
+        this.DetermineActiveObjects();       
     }
 
 }

@@ -9,7 +9,7 @@ using UnityEngine;
 public class BackGroundRollerWithMemory : MonoBehaviour
 {
     private const int MAX_MEMORY_COUNT = 10000;
-    private const int PRE_GENRERATE_COUNT = 1000;
+    private const int PRE_GENERATE_COUNT = 1000;
 
     public enum RollTypes
     {
@@ -192,19 +192,19 @@ public class BackGroundRollerWithMemory : MonoBehaviour
     private KeyValuePair<int, float> GetIDLengthPairAtCountPos(int countPos, float lastEnding)
     {
         int which;
-        float currnetEnding;
+        float currentEnding;
         switch (this.m_rollType)
         {
             case RollTypes.RandomPool:
                 // The upper bound of Next is exclusive, so every pool index can be drawn.
                 which = m_randomer.Next(0, m_backGroundPool.Length);
-                currnetEnding = lastEnding + this.m_backGroundPool[which].Length;
-                return new KeyValuePair<int, float>(which, currnetEnding);
+                currentEnding = lastEnding + this.m_backGroundPool[which].Length;
+                return new KeyValuePair<int, float>(which, currentEnding);
             case RollTypes.SequencePool:
-                currnetEnding = lastEnding + this.Func_GetObjectLengthAtCountPos(countPos);
+                currentEnding = lastEnding + this.Func_GetObjectLengthAtCountPos(countPos);
                 // Sequence mode stores id 0; the real piece comes from the callbacks by count
                 // position.
-                return new KeyValuePair<int, float>(0, currnetEnding);
+                return new KeyValuePair<int, float>(0, currentEnding);
             default:
                 return new KeyValuePair<int, float>(0, 0.0f);
         }
@@ -228,7 +228,7 @@ public class BackGroundRollerWithMemory : MonoBehaviour
         {
             return;
         }
-        for(int i = 0; i < PRE_GENRERATE_COUNT; ++i)
+        for(int i = 0; i < PRE_GENERATE_COUNT; ++i)
         {
             this.GenerateOneID();
         }
@@ -388,22 +388,22 @@ public class BackGroundRollerWithMemory : MonoBehaviour
         {
             for(int countPos = start; countPos <= end; ++countPos)
             {
-                ActiveBackGround newAciveBackGround;
-                newAciveBackGround.CountPosition = countPos;
-                newAciveBackGround.GameObject = CreateGameObjectAtCountPos(countPos);
-                m_activeBackGrounds.Add(newAciveBackGround);
+                ActiveBackGround newActiveBackGround;
+                newActiveBackGround.CountPosition = countPos;
+                newActiveBackGround.GameObject = CreateGameObjectAtCountPos(countPos);
+                m_activeBackGrounds.Add(newActiveBackGround);
             }
         }
         else
         {
             for(int countPos = end; countPos >= start; --countPos)
             {
-                ActiveBackGround newAciveBackGround;
-                newAciveBackGround.CountPosition = countPos;
-                newAciveBackGround.GameObject = CreateGameObjectAtCountPos(countPos);
+                ActiveBackGround newActiveBackGround;
+                newActiveBackGround.CountPosition = countPos;
+                newActiveBackGround.GameObject = CreateGameObjectAtCountPos(countPos);
                 // Spawning from end down to start while inserting at the front keeps the active
                 // list in ascending count order.
-                m_activeBackGrounds.Insert(0, newAciveBackGround);
+                m_activeBackGrounds.Insert(0, newActiveBackGround);
             }
         }
     }
@@ -503,7 +503,7 @@ public class BackGroundRollerWithMemory : MonoBehaviour
     private void Awake()
     {
         this.AutoFillLength();
-        this.m_generatedObjectID_Distances = new List<KeyValuePair<int, float>>(PRE_GENRERATE_COUNT);
+        this.m_generatedObjectID_Distances = new List<KeyValuePair<int, float>>(PRE_GENERATE_COUNT);
         this.m_activeBackGrounds = new List<ActiveBackGround>();
         this.m_possibleRenderEndingPosition = 0;
         this.InitRandomer();        

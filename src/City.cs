@@ -235,16 +235,16 @@ public class City : MonoBehaviour
     public void LevelUp()
     {
         // The old level is captured before Level moves so the routine can ease from it.
-        var levelCfg = Level;
+        var currentLevel = Level;
         if (IsMaxLevel) return;
         var upgradePrice = LevelConfigs[Level].UpgradePrice;
         if (!TryCost(upgradePrice))
         {
             return;
         }
-        var newLevel = levelCfg + 1;
+        var newLevel = currentLevel + 1;
         Level = newLevel;
-        StartCoroutine(LevelUpRoutine(levelCfg, newLevel));
+        StartCoroutine(LevelUpRoutine(currentLevel, newLevel));
     }
 
     private void Start()

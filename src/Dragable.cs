@@ -19,7 +19,7 @@ public class Dragable : Interactable
     private Touch m_startTouch;
     private Vector3 m_startLocalPosition;
     private Vector3 m_currentVelocity;
-    private bool m_draging = false;
+    private bool m_dragging = false;
     private Vector3 m_toMouseOffsetWorld;
     private Camera m_mainCamera = null;
 
@@ -57,11 +57,11 @@ public class Dragable : Interactable
 
         // A release that never crossed the drag distance ends as premature; only a real drag
         // raises drag end.
-        if (m_draging)
+        if (m_dragging)
         {
             m_onDragEnd.Invoke();
             OnDragEnd();
-            m_draging = false;
+            m_dragging = false;
         }
         else
         {
@@ -80,7 +80,7 @@ public class Dragable : Interactable
             return;
         }
 
-        if (m_draging)
+        if (m_dragging)
         {
             m_onDrag.Invoke();
             OnDrag();
@@ -97,7 +97,7 @@ public class Dragable : Interactable
             // drag yet.
             if (Vector2.Distance(touch.position, m_startTouch.position) > START_DRAG_DISTANCE)
             {
-                m_draging = true;
+                m_dragging = true;
                 m_onDragStart.Invoke();
                 OnDragStart();
             }

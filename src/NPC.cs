@@ -242,10 +242,10 @@ public class NPC : PlayerMovement
             return;
         }
 
-        var deltaWoodyNPC = consumer.transform.position - transform.position;
-        deltaWoodyNPC.y = 0;
+        var deltaConsumerNPC = consumer.transform.position - transform.position;
+        deltaConsumerNPC.y = 0;
 
-        if (deltaWoodyNPC.magnitude < StopRadius)
+        if (deltaConsumerNPC.magnitude < StopRadius)
         {
             // Near the consumer
             targetVelocity = Vector3.zero;
@@ -253,7 +253,7 @@ public class NPC : PlayerMovement
         }
 
         // Go towards the consumer
-        targetVelocity = deltaWoodyNPC;
+        targetVelocity = deltaConsumerNPC;
     }
 
     private void ChangeState(State newState)

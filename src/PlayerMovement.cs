@@ -157,28 +157,28 @@ public class PlayerMovement : MonoBehaviour
     /// Target must be non-null, in range, off cooldown and still alive; a tree also needs room on
     /// the wood stack. Any other kind of object throws.
     /// </summary>
-    private bool CanChopTarget(GameObject chopTaret)
+    private bool CanChopTarget(GameObject chopTarget)
     {
-        if (chopTaret == null) return false;
+        if (chopTarget == null) return false;
         if (!m_canChop) return false;
         // chopTimer is counted down in Update_Chop; a positive value means the swing is still
         // cooling down.
         if (chopTimer > 0) return false;
 
-        if (!ChopTargetInRange(chopTaret, chopRange)) return false;
+        if (!ChopTargetInRange(chopTarget, chopRange)) return false;
 
-        if (chopTaret.GetComponent<Tree>() != null)
+        if (chopTarget.GetComponent<Tree>() != null)
         {
             return !m_woodStacker.IsFull;
         }
 
-        var other = chopTaret.GetComponent<PlayerMovement>();
+        var other = chopTarget.GetComponent<PlayerMovement>();
         if (other != null)
         {
             return !other.IsDead;
         }
 
-        var city = chopTaret.GetComponent<City>();
+        var city = chopTarget.GetComponent<City>();
         if (city != null)
         {
             return !city.IsDead;
@@ -189,9 +189,9 @@ public class PlayerMovement : MonoBehaviour
         throw new Exception("Chop target unkown");
     }
 
-    private void ChopOnce(GameObject chopTaret)
+    private void ChopOnce(GameObject chopTarget)
     {
-        var tree = chopTaret.GetComponent<Tree>();
+        var tree = chopTarget.GetComponent<Tree>();
         if (tree != null)
         {
             ChopTree(tree);
@@ -199,7 +199,7 @@ public class PlayerMovement : MonoBehaviour
             return;
         }
 
-        var otherUnit = chopTaret.GetComponent<PlayerMovement>();
+        var otherUnit = chopTarget.GetComponent<PlayerMovement>();
         if (otherUnit != null)
         {
             ChopUnit(otherUnit);
@@ -207,7 +207,7 @@ public class PlayerMovement : MonoBehaviour
             return;
         }
 
-        var otherCity = chopTaret.GetComponent<City>();
+        var otherCity = chopTarget.GetComponent<City>();
         if (otherCity != null)
         {
             ChopCity(otherCity);
@@ -446,10 +446,10 @@ public class PlayerMovement : MonoBehaviour
         var colliders = Physics.OverlapSphere(transform.position, chopRange);
         foreach (var col in colliders)
         {
-            var weboodConsumer = col.GetComponent<WoodConsumer>();
-            if (weboodConsumer != null)
+            var woodConsumer = col.GetComponent<WoodConsumer>();
+            if (woodConsumer != null)
             {
-                return weboodConsumer;
+                return woodConsumer;
             }
         }
 

@@ -150,21 +150,21 @@ public class XUIInteracter : MonoBehaviour
                 var interactables = Physics2D.OverlapPointAll(cameraRay.origin);
                 if (interactables != null && interactables.Length != 0)
                 {
-                    var biggest = interactables[0].transform.position.z;
-                    var biggestIndex = 0;
+                    var smallestZ = interactables[0].transform.position.z;
+                    var smallestZIndex = 0;
                     for (int i = 1; i < interactables.Length; i++)
                     {
-                        var go = interactables[i];
+                        var hitCollider = interactables[i];
                         // The collider with the smallest z wins.
-                        if (go.transform.position.z < biggest)
+                        if (hitCollider.transform.position.z < smallestZ)
                         {
-                            biggest = go.transform.position.z;
-                            biggestIndex = i;
+                            smallestZ = hitCollider.transform.position.z;
+                            smallestZIndex = i;
                         }
                     }
 
                     // Returns null when the chosen collider has no Interactable.
-                    return interactables[biggestIndex].GetComponent<Interactable>();
+                    return interactables[smallestZIndex].GetComponent<Interactable>();
                 }
 
                 break;
